@@ -170,6 +170,20 @@ namespace NoInsectsPlease
         }
     }
 
+    [HarmonyPatch(typeof(GenStep_Caves))]
+    [HarmonyPatch("Generate")]
+    public static class GenStep_Caves_Patch
+    {
+        static bool Prefix()
+        {
+            if (NoInsectsPleaseMod.settings.disableCaves)
+            {
+                return false;
+            }
+            return true;
+        }
+    }
+
     [HarmonyPatch(typeof(GenStep_ScatterThings))]
     [HarmonyPatch("Generate")]
     public static class GenStep_ScatterThings_Patch
